@@ -226,19 +226,19 @@ namespace VolumeControl
 			mcd.dwControlID = mc.dwControlID;
 			mcd.cChannels = 1;
 			mcd.cbDetails = Marshal.SizeOf(mcdUSigned);
-			IntPtr pUnsigned2 = Marshal.AllocHGlobal(Marshal.SizeOf(mcdUSigned));
+			IntPtr pUnsigned = Marshal.AllocHGlobal(Marshal.SizeOf(mcdUSigned));
 
-			mcd.paDetails = pUnsigned2;
+			mcd.paDetails = pUnsigned;
 			mmr = mixerGetControlDetails(hMixer, ref mcd, MIXER_SETCONTROLDETAILSF_VALUE);
 			if (mmr == MMSYSERR_NOERROR)
 			{
-				mcdUSigned = (MIXERCONTROLDETAILS_UNSIGNED)Marshal.PtrToStructure(pUnsigned2, typeof(MIXERCONTROLDETAILS_UNSIGNED));
-				Marshal.FreeHGlobal(pUnsigned2);
+				mcdUSigned = (MIXERCONTROLDETAILS_UNSIGNED)Marshal.PtrToStructure(pUnsigned, typeof(MIXERCONTROLDETAILS_UNSIGNED));
+				Marshal.FreeHGlobal(pUnsigned);
 				return mcdUSigned.dwValue;
 			}
 			else
 			{
-				Marshal.FreeHGlobal(pUnsigned2);
+				Marshal.FreeHGlobal(pUnsigned);
 				return 0;
 			}
 		}
@@ -256,14 +256,14 @@ namespace VolumeControl
 			mcd.dwControlID = mc.dwControlID;
 			mcd.cChannels = 1;
 			mcd.cbDetails = Marshal.SizeOf(mcdUSigned);
-			IntPtr pUnsigned2 = Marshal.AllocHGlobal(Marshal.SizeOf(mcdUSigned));
-			mcd.paDetails = pUnsigned2;
+			IntPtr pUnsigned = Marshal.AllocHGlobal(Marshal.SizeOf(mcdUSigned));
+			mcd.paDetails = pUnsigned;
 			mcdUSigned.dwValue = val;
 			// The last argument true frees any old contents of the block first. A fresh
 			// AllocHGlobal block is uninitialised, and this struct holds only an Int32.
-			Marshal.StructureToPtr(mcdUSigned, pUnsigned2, true);
+			Marshal.StructureToPtr(mcdUSigned, pUnsigned, true);
 			mmr = mixerSetControlDetails(hMixer, ref mcd, MIXER_SETCONTROLDETAILSF_VALUE);
-			Marshal.FreeHGlobal(pUnsigned2);
+			Marshal.FreeHGlobal(pUnsigned);
 		}
 
 		/// <summary>
@@ -306,15 +306,15 @@ namespace VolumeControl
 			Int32 mmr;
 
 			MIXERCONTROLDETAILS mcd = new MIXERCONTROLDETAILS();
-			MIXERCONTROLDETAILS_BOOLEAN mcdUSigned = new MIXERCONTROLDETAILS_BOOLEAN();
+			MIXERCONTROLDETAILS_BOOLEAN mcdBool = new MIXERCONTROLDETAILS_BOOLEAN();
 			mcd.cbStruct = Marshal.SizeOf(mcd);
 			mcd.dwControlID = mc.dwControlID;
 			mcd.cChannels = 1;
-			mcd.cbDetails = Marshal.SizeOf(mcdUSigned);
-			IntPtr pBool = Marshal.AllocHGlobal(Marshal.SizeOf(mcdUSigned));
+			mcd.cbDetails = Marshal.SizeOf(mcdBool);
+			IntPtr pBool = Marshal.AllocHGlobal(Marshal.SizeOf(mcdBool));
 			mcd.paDetails = pBool;
-			mcdUSigned.fValue = val;
-			Marshal.StructureToPtr(mcdUSigned, pBool, true);
+			mcdBool.fValue = val;
+			Marshal.StructureToPtr(mcdBool, pBool, true);
 			mmr = mixerSetControlDetails(hMixer, ref mcd, MIXER_SETCONTROLDETAILSF_VALUE);
 			Marshal.FreeHGlobal(pBool);
 		}
