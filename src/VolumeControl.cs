@@ -68,7 +68,7 @@ namespace VolumeControl
 		public struct MIXERCONTROLDETAILS_LISTTEXT
 		{
 			public Int32 dwParam1;
-			public Int32 dwParam12;
+			public Int32 dwParam2;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
 			public String szName;
 		}
