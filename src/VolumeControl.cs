@@ -137,19 +137,19 @@ namespace VolumeControl
 		public static extern Int32 mixerClose(IntPtr hmx);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetControlDetails")]
-		public static extern Int32 mixerGetControlDetails(IntPtr hmxobj, ref VolumeControl.MIXERCONTROLDETAILS pmxcd, Int32 fdwDetails);
+		public static extern Int32 mixerGetControlDetails(IntPtr hmxobj, ref MIXERCONTROLDETAILS pmxcd, Int32 fdwDetails);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetDevCaps")]
-		public static extern Int32 mixerGetDevCaps(IntPtr uMxId, out VolumeControl.MIXERCAPS pmxcaps, Int32 cbmxcaps);
+		public static extern Int32 mixerGetDevCaps(IntPtr uMxId, out MIXERCAPS pmxcaps, Int32 cbmxcaps);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetID")]
 		public static extern Int32 mixerGetID(IntPtr hmxobj, out Int32 pumxID, Int32 fdwId);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetLineControls")]
-		public static extern Int32 mixerGetLineControls(IntPtr hmxobj, ref VolumeControl.MIXERLINECONTROLS pmxlc, Int32 fdwControls);
+		public static extern Int32 mixerGetLineControls(IntPtr hmxobj, ref MIXERLINECONTROLS pmxlc, Int32 fdwControls);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetLineInfo")]
-		public static extern Int32 mixerGetLineInfo(IntPtr hmxobj, ref VolumeControl.MIXERLINE pmxl, Int32 fdwInfo);
+		public static extern Int32 mixerGetLineInfo(IntPtr hmxobj, ref MIXERLINE pmxl, Int32 fdwInfo);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerGetNumDevs")]
 		public static extern Int32 mixerGetNumDevs();
@@ -161,7 +161,7 @@ namespace VolumeControl
 		public static extern Int32 mixerOpen(out IntPtr phmx, Int32 uMxId, IntPtr dwCallback, Int32 dwInstance, Int32 fdwOpen);
 
 		[DllImport("winmm.dll", EntryPoint = "mixerSetControlDetails")]
-		public static extern Int32 mixerSetControlDetails(IntPtr hmxobj, ref VolumeControl.MIXERCONTROLDETAILS pmxcd, Int32 fdwDetails);
+		public static extern Int32 mixerSetControlDetails(IntPtr hmxobj, ref MIXERCONTROLDETAILS pmxcd, Int32 fdwDetails);
 		#endregion
 
 		private CheckedTrackBar trackBarVolume;
@@ -182,7 +182,7 @@ namespace VolumeControl
 
 
 			this.Name = "VolumeControl";
-			this.Size = new System.Drawing.Size(156, 48);
+			this.Size = new Size(156, 48);
 
 		}
 
