@@ -414,7 +414,7 @@ namespace VolumeControl
 
 			// The slider's primary colour is sampled from the theme background at the horizontal
 			// centre, one pixel down from the top edge.
-			trackBarVolume.PrimaryColour = Color.FromArgb(ComponentBackgroundImage.GetPixel(ComponentBackgroundImage.Width / 2, 1).ToArgb());
+			trackBarVolume.PrimaryColour = ComponentBackgroundImage.GetPixel(ComponentBackgroundImage.Width / 2, 1);
 			trackBarVolume.SecondaryColour = this.ComponentTextColor;
 		}
 	}
